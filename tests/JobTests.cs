@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -245,6 +246,35 @@ public sealed class JobTests : InScene
     }
 
     [Fact]
+    public void CrowdGathersEvery072sAndAStrikeTakesOnlyTheBestPlacedWalker()
+    {
+        ToChanged();
+        Until(() => Walkers == 2, 60);
+        Assert.InRange(Until(() => Walkers == 8, 300), 259, 260);
+        Run(60);
+        Assert.Equal(8, Walkers);
+        Transform first = Player.Named("Ded Moroz"), aim = new GameObject("aim").transform;
+        Vector3 ahead = first.forward;
+        aim.SetPositionAndRotation(first.position + Vector3.up * .53f + ahead * 2.4f, Quaternion.LookRotation(-ahead));
+        Assert.False(Story.followers.Strike(aim));
+        aim.SetPositionAndRotation(first.position + Vector3.up * .53f + ahead, Quaternion.LookRotation(Quaternion.Euler(0f, 31f, 0f) * -ahead));
+        Assert.False(Story.followers.Strike(aim));
+        aim.rotation = Quaternion.LookRotation(-ahead);
+        Assert.True(Story.followers.Strike(aim) && Story.followers.angry);
+        Run(120);
+        Transform[] crowd = Host.Objects.Where(o => o.activeSelf && o.name.StartsWith("Ded Moroz(Clone)")).Select(o => o.transform).ToArray();
+        // The crowd ticks its walkers in the reverse of the scene's order, so the nearer one is met first.
+        var pair = crowd.SelectMany((f, i) => crowd.Skip(i + 1).Select(n => (near: n, far: f))).OrderBy(p => Vector3.Distance(p.near.position, p.far.position)).First();
+        Vector3 back = pair.near.position - pair.far.position;
+        back = new Vector3(back.x, 0f, back.z).normalized;
+        aim.SetPositionAndRotation(pair.near.position + Vector3.up * .53f + back * .3f, Quaternion.LookRotation(-back));
+        Assert.InRange(Vector3.Distance(pair.far.position, aim.position), .3f, 2.3f);
+        Assert.True(Story.followers.Strike(aim));
+        Assert.Equal(2, Player.Shown("Spill(Clone)"));
+        Assert.Contains(Host.Objects, o => o.activeSelf && o.name == "Spill(Clone)" && Vector3.Distance(o.transform.position, pair.near.position) < .4f);
+    }
+
+    [Fact]
     public void DefeatingAllEightWinsAndShowsTheCaptionFromAbove()
     {
         ToChanged();
@@ -325,5 +355,39 @@ public sealed class JobTests : InScene
         {
             File.Move(path + ".off", path);
         }
+    }
+
+    [Fact]
+    public void WardReadsOnePartPerChildAndSharesMaterialsByGreyAndKind()
+    {
+        MemoryStream data = new MemoryStream();
+        using (BinaryWriter model = new BinaryWriter(data, System.Text.Encoding.UTF8, true))
+        {
+            model.Write(2);
+            for (int part = 0; part < 2; part++)
+            {
+                model.Write(.5f);
+                model.Write(3);
+                model.Write(3);
+                Array.ForEach(new float[] { 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f }, model.Write);
+                Array.ForEach(new[] { 0, 2, 1 }, model.Write);
+            }
+            model.Write(0);
+        }
+        data.Position = 0;
+        Ward ward = new Ward();
+        BinaryReader reader = new BinaryReader(data);
+        Transform read = ward.Read(reader, "M", null, Vector3.one);
+        Assert.Equal((2, "M_1", Vector3.one), (read.childCount, read.GetChild(1).name, read.position));
+        Mesh mesh = read.GetChild(1).GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal((new Vector3(1f, 0f, 0f), 2), (mesh.vertices[1], mesh.triangles[1]));
+        Material grey = read.GetChild(0).GetComponent<Renderer>().sharedMaterial;
+        Assert.Same(grey, read.GetChild(1).GetComponent<Renderer>().sharedMaterial);
+        Assert.Equal((.5f, 0f), (grey.color.g, grey.GetFloat("_Kind")));
+        Assert.Equal(0, ward.Read(reader, "Empty", read, Vector3.zero).childCount);
+        Transform loose = ward.Part(null, "Loose", Vector3.zero, Vector3.one, .5f), solid = ward.Part(null, "Solid", Vector3.zero, Vector3.one, .5f, 2, true);
+        Assert.Equal((false, true), (loose.GetComponent<Collider>().enabled, solid.GetComponent<Collider>().enabled));
+        Assert.Same(grey, loose.GetComponent<Renderer>().sharedMaterial);
+        Assert.Equal(2f, solid.GetComponent<Renderer>().sharedMaterial.GetFloat("_Kind"));
     }
 }
