@@ -16,6 +16,7 @@ public sealed class JobTests : InScene
         Assert.Equal(60, Application.targetFrameRate);
         Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
         Assert.Equal(0, Walkers + Player.Shown("Spill(Clone)") + Player.Shown("Snow"));
+        Assert.Equal((8, 8, 10), (Host.Objects.Count(o => o.name.StartsWith("Ded Moroz")), Host.Objects.Count(o => o.name == "Spill(Clone)"), Host.Objects.Count(o => o.name == "Snow")));
         Assert.Equal(15, Player.Named("Spill").childCount);
         Assert.True(Player.Named("MUTAGEN").gameObject.activeSelf);
         Assert.Equal(new Vector3(0f, .12f, 0f), Eye.localPosition);
