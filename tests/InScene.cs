@@ -16,6 +16,7 @@ public abstract class InScene : IDisposable
     protected Camera Cam => walk.eyes.GetComponent<Camera>();
     protected Vector3 Body => walk.transform.position;
     protected static int Walkers => Player.Shown("Ded Moroz", "Ded Moroz(Clone)");
+    protected static Transform[] ShownWalkers => Host.Objects.Where(o => o.activeSelf && o.name.StartsWith("Ded Moroz")).Select(o => o.transform).ToArray();
 
     public void Dispose() => Host.Quit();
 
@@ -61,15 +62,15 @@ public abstract class InScene : IDisposable
     {
         for (int n = 0; n < 900; n++)
         {
-            Transform target = Host.Objects.Where(o => o.activeSelf && o.name.StartsWith("Ded Moroz")).Select(o => o.transform)
-                .OrderBy(t => Vector3.Distance(t.position, Body)).First();
+            Transform target = ShownWalkers.OrderBy(t => Vector3.Distance(t.position, Body)).First();
             Vector3 to = target.position - Body, facing = walk.transform.forward;
             float turn = Mathf.DeltaAngle(Mathf.Atan2(facing.x, facing.z) * Mathf.Rad2Deg, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
-            if (new Vector2(to.x, to.z).magnitude < 2f && Mathf.Abs(turn) < 3f)
+            bool near = new Vector2(to.x, to.z).magnitude < 2f;
+            if (near && Mathf.Abs(turn) < 3f)
             {
                 return;
             }
-            Host.Run(1, turn / walk.sensitivity, 0f, new Vector2(to.x, to.z).magnitude < 2f ? new KeyCode[0] : new[] { KeyCode.W });
+            Host.Run(1, turn / walk.sensitivity, 0f, near ? new KeyCode[0] : new[] { KeyCode.W });
         }
         throw new Xunit.Sdk.XunitException("no walker reached");
     }

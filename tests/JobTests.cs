@@ -263,7 +263,7 @@ public sealed class JobTests : InScene
         aim.rotation = Quaternion.LookRotation(-ahead);
         Assert.True(Story.followers.Strike(aim) && Story.followers.angry);
         Run(120);
-        Transform[] crowd = Host.Objects.Where(o => o.activeSelf && o.name.StartsWith("Ded Moroz(Clone)")).Select(o => o.transform).ToArray();
+        Transform[] crowd = ShownWalkers.Where(t => t != first).ToArray();
         // The crowd ticks its walkers in the reverse of the scene's order, so the nearer one is met first.
         var pair = crowd.SelectMany((f, i) => crowd.Skip(i + 1).Select(n => (near: n, far: f))).OrderBy(p => Vector3.Distance(p.near.position, p.far.position)).First();
         Vector3 back = pair.near.position - pair.far.position;
@@ -283,14 +283,11 @@ public sealed class JobTests : InScene
         Transform aim = new GameObject("aim").transform;
         for (int pass = 0; pass < 4 && !Story.followers.Won; pass++)
         {
-            foreach (GameObject o in Host.Objects)
+            foreach (Transform walker in ShownWalkers)
             {
-                if (o.activeSelf && o.name.StartsWith("Ded Moroz"))
-                {
-                    aim.position = o.transform.position + Vector3.up * .53f + o.transform.forward;
-                    aim.rotation = Quaternion.LookRotation(-o.transform.forward);
-                    Story.followers.Strike(aim);
-                }
+                aim.position = walker.position + Vector3.up * .53f + walker.forward;
+                aim.rotation = Quaternion.LookRotation(-walker.forward);
+                Story.followers.Strike(aim);
             }
         }
         Run(1);
