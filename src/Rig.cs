@@ -453,10 +453,10 @@ public sealed class Story
         int[] i = new int[104 * 3];
         for (int n = 0; n < 104; n++)
         {
-            float half = n * 2f * Mathf.PI / 104;
-            float bulge = 1f + .11f * Mathf.Sin(3 * half) + .085f * Mathf.Sin(7 * half + 1f)
-                + .043f * Mathf.Sin(17 * half) + .025f * Mathf.Cos(35 * half);
-            v[n + 1] = V(.81f * bulge * Mathf.Cos(half), 0f, .57f * bulge * Mathf.Sin(half));
+            float around = n * 2f * Mathf.PI / 104;
+            float bulge = 1f + .11f * Mathf.Sin(3 * around) + .085f * Mathf.Sin(7 * around + 1f)
+                + .043f * Mathf.Sin(17 * around) + .025f * Mathf.Cos(35 * around);
+            v[n + 1] = V(.81f * bulge * Mathf.Cos(around), 0f, .57f * bulge * Mathf.Sin(around));
             i[n * 3 + 1] = (n + 1) % 104 + 1;
             i[n * 3 + 2] = n + 1;
             // Places 15 ink drops, at rim points 2, 9 and so on up to 100, pushed 16 percent
@@ -464,7 +464,7 @@ public sealed class Story
             if (n % 7 == 2)
             {
                 Transform drop = w.Part(spill, "Ink", v[n + 1] * 1.16f, V(.055f + .012f * (n % 5), .006f, .039f), .006f, 2, false, PrimitiveType.Sphere);
-                drop.localRotation = Q(0, -half * Mathf.Rad2Deg, 0);
+                drop.localRotation = Q(0, -around * Mathf.Rad2Deg, 0);
             }
         }
         Mesh mesh = new Mesh();
