@@ -36,11 +36,11 @@ public sealed class Followers {
 	/// <summary>
 	/// Ten balls are made here; Reset, which the constructor calls next, hides them.
 	/// </summary>
-	void Prepare(Ward w) { for(int j=0;j<snow.Length;j++) {Transform ball=w.Part(null,"Snow",Vector3.zero,Vector3.one*0.19f,1,2,false,PrimitiveType.Sphere).transform;snow[j]=new Snow{ball=ball};} }
+	void Prepare(Ward w) { for(int j=0;j<snow.Length;j++) {snow[j]=new Snow{ball=w.Part(null,"Snow",Vector3.zero,Vector3.one*0.19f,1,2,false,PrimitiveType.Sphere).transform};} }
 	public void SetPool(Transform template) { foreach(var c in crowd) {c.stain=Object.Instantiate(template);c.stain.gameObject.SetActive(false);} }
 	void ClearEncounter() {
 		turn=hits=defeated=0; angry=false; nextThrow=0; frost=0;
-		foreach(var j in snow) j.ball.gameObject.SetActive(false);
+		foreach(var ball in snow) ball.ball.gameObject.SetActive(false);
 		foreach(var c in crowd){c.down=false;c.wind=c.cool=0;if(c.stain)c.stain.gameObject.SetActive(false);}
 	}
 	/// <summary>
@@ -106,7 +106,7 @@ public sealed class Followers {
 		// order that the raw indices below rely on.
 		for(int j=Count-1;j>=0;j--) {
 			Transform root=j==0?prefab:Object.Instantiate(prefab); var raw=new Transform[root.childCount];for(int i=0;i<raw.Length;i++) raw[i]=root.GetChild(i);
-			Walker o=crowd[j]=new Walker{root=root,footA=raw[8],footB=raw[9],
+			crowd[j]=new Walker{root=root,footA=raw[8],footB=raw[9],
 				head=Pivot(root,"Neck",new Vector3(0,0.445f,0),raw[1]),left=Pivot(root,"Shoulder A",new Vector3(0.13f,0.39f,0),raw[11],raw[2],raw[3],raw[4]),
 				right=Pivot(root,"Shoulder B",new Vector3(-0.13f,0.39f,0),raw[12],raw[5],raw[6],raw[7])};
 			// Scale steps through 0.92–1.092 by j%5.
@@ -132,10 +132,10 @@ public sealed class Followers {
 		w.root.gameObject.SetActive(true);
 	}
 	void Plan(int i,Vector3 target,float dt) {
-		var c=crowd[i];if(c.down)return;c.clock-=dt;Vector3 to=target-c.pos,offer=target+Direction(c.angle)*c.radius;
+		var c=crowd[i];if(c.down)return;c.clock-=dt;Vector3 to=target-c.pos,slot=target+Direction(c.angle)*c.radius;
 		// A walker starts watching within 0.4 m of its slot. The watch time varies by index and
 		// cycle; for i=1, cycle 0 it is 1.7+6·0.31 = 3.56 s.
-		if(c.mode==Mode.CloseIn && (offer-c.pos).sqrMagnitude<0.16f) {c.mode=Mode.Watch;c.clock=1.7f+((i*17+c.cycle*7)%11)*0.31f;}
+		if(c.mode==Mode.CloseIn && (slot-c.pos).sqrMagnitude<0.16f) {c.mode=Mode.Watch;c.clock=1.7f+((i*17+c.cycle*7)%11)*0.31f;}
 		if(c.mode==Mode.Watch&&(c.clock<=0 || to.sqrMagnitude>49f)) {
 			if(to.sqrMagnitude>49f) c.mode=Mode.CloseIn;
 			else if((i+c.cycle++)%3!=1) {c.mode=Mode.Scatter;c.clock=1.42f+0.13f*(i%6);int sign=((i+c.cycle)%2==0?1:-1);c.destination=c.pos+Direction(c.angle+sign*(32+i%5*14))*(3.7f+i%4*0.72f);}
@@ -144,10 +144,10 @@ public sealed class Followers {
 		if(c.mode==Mode.Scatter&&(c.clock<=0||(c.destination-c.pos).sqrMagnitude<0.12f)){c.mode=Mode.Watch;c.clock=1.2f+0.19f*(i%6);c.cycle++;}
 		// A watcher left more than radius+1.35 behind starts closing in as its timer nears zero.
 		if(c.mode==Mode.Watch&&to.magnitude>c.radius+1.35f&&c.clock<0.38f) c.mode=Mode.CloseIn;
-		if(c.mode==Mode.Circle){offer=target+Direction(c.angle+Mathf.Sin(c.clock*1.4f)*22f)*c.radius;if(c.clock<=0)c.mode=Mode.CloseIn;}
+		if(c.mode==Mode.Circle){slot=target+Direction(c.angle+Mathf.Sin(c.clock*1.4f)*22f)*c.radius;if(c.clock<=0)c.mode=Mode.CloseIn;}
 		// Anger overrides every mode on each call and pulls slots in to 1.94–2.195 m.
-		if(angry) {c.mode=Mode.CloseIn;offer=target+Direction(c.angle+Mathf.Sin(time*0.6f+i)*4)*(1.94f+0.085f*(i%4));}
-		Vector3 want=(c.mode==Mode.Scatter?c.destination:offer)-c.pos;float speed=c.mode==Mode.Scatter?3.55f:(to.magnitude>6f?2.55f:1.36f+0.09f*(i%5));
+		if(angry) {c.mode=Mode.CloseIn;slot=target+Direction(c.angle+Mathf.Sin(time*0.6f+i)*4)*(1.94f+0.085f*(i%4));}
+		Vector3 want=(c.mode==Mode.Scatter?c.destination:slot)-c.pos;float speed=c.mode==Mode.Scatter?3.55f:(to.magnitude>6f?2.55f:1.36f+0.09f*(i%5));
 		if(angry) speed=3.4f+0.16f*(i%5);
 		// Capping at 2.25×distance slows arrival. Watchers add no drive of their own.
 		Vector3 force=c.mode==Mode.Watch?Vector3.zero:want.normalized*Mathf.Min(speed,want.magnitude*2.25f);
@@ -157,9 +157,9 @@ public sealed class Followers {
 			Vector3 delta=c.pos-crowd[j].pos; if(delta.sqrMagnitude>3.24f) continue;
 			Vector3 relative=force-crowd[j].velocity;float ahead=Mathf.Clamp(-Vector3.Dot(delta,relative)/(relative.sqrMagnitude+0.001f),0,0.38f),gap=(delta+relative*ahead).magnitude;
 			if(ahead>0.01f && gap<0.9f && force.sqrMagnitude>0.05f) force+=Vector3.Cross(Vector3.up,delta.normalized)*(0.9f-gap)*2.35f;
-			float seen=delta.magnitude; if(seen<1.02f&&c.mode!=Mode.Watch) force+=delta.normalized*(1.02f-seen)*5;
-			if(seen<0.83f) force+=delta.normalized*(0.83f-seen)*9;
-			if(seen<0.86f&&Vector3.Dot(force,delta)<0) force+=Vector3.Cross(Vector3.up,delta.normalized)*(0.86f-seen)*2;
+			float spacing=delta.magnitude; if(spacing<1.02f&&c.mode!=Mode.Watch) force+=delta.normalized*(1.02f-spacing)*5;
+			if(spacing<0.83f) force+=delta.normalized*(0.83f-spacing)*9;
+			if(spacing<0.86f&&Vector3.Dot(force,delta)<0) force+=Vector3.Cross(Vector3.up,delta.normalized)*(0.86f-spacing)*2;
 		}
 		// The fixed point (0,0,1.28) repels walkers within 0.85 and slides them sideways when they
 		// push into it.
