@@ -38,8 +38,8 @@ public sealed class GameMenu : MonoBehaviour {
 	}
 	/// <summary>
 	/// Each glyph takes 5 columns plus a 2-column gap, with the last gap trimmed, so "PRESS SPACE"
-	/// is 75 px wide. Every character must appear in letters. Rows are flipped because bit 0 is the top
-	/// row, and the texture is made non-readable after upload.
+	/// is 75 px wide. Every character must appear in letters. Rows are flipped because bit 0 is the
+	/// top row, and the texture is made non-readable after upload.
 	/// </summary>
 	static Texture2D Label(string line) {
 		// 5x7 uppercase font. Each byte is one column, left to right; bit 0 is the top pixel.
